@@ -13,7 +13,6 @@ public class ADPCMEncoder : System.IDisposable {
     private static readonly int[] m_IndexTable = { -1, -1, -1, -1, 2, 4, 6, 8 };
     public unsafe ADPCMEncoder(string sourceFile, string destinationFile, string destinationHeaderFile, string platform) {
         byte[] wave = System.IO.File.ReadAllBytes(sourceFile);
-        // The fmt chunk: format at 20, channels at 22, bits per sample at 34.
         if (System.BitConverter.ToInt16(wave, 20) != 1 || System.BitConverter.ToInt16(wave, 22) != 1 || System.BitConverter.ToInt16(wave, 34) != 16) {
             throw new System.NotSupportedException("16-bit mono PCM only");
         }
@@ -69,13 +68,13 @@ public class ADPCMEncoder : System.IDisposable {
         // the block that holds it.
         Module1.delete(*(int*)m_WaveData);
         Module1.delete((void*)m_WaveData);
+        m_WaveData = null;
     }
     private unsafe void SerialiseADPCM(void* waveSampleDataOut, uint waveSampleDataOutLengthBytes) {
         System.IO.BinaryWriter headerWriter;
         uint index;
         System.IO.BinaryWriter dataWriter;
-        System.IO.FileStream headerStream;
-        System.IO.FileStream dataStream = new System.IO.FileStream(m_DestinationFile, System.IO.FileMode.Create);
+        using System.IO.FileStream dataStream = new System.IO.FileStream(m_DestinationFile, System.IO.FileMode.Create);
         dataWriter = new System.IO.BinaryWriter(dataStream);
         index = 0u;
         // A zero length leaves an empty data file, but the header is still written.
@@ -88,7 +87,7 @@ public class ADPCMEncoder : System.IDisposable {
         dataWriter.Flush();
         dataWriter.Close();
         dataStream.Close();
-        headerStream = new System.IO.FileStream(m_DestinationHeaderFile, System.IO.FileMode.Create);
+        using System.IO.FileStream headerStream = new System.IO.FileStream(m_DestinationHeaderFile, System.IO.FileMode.Create);
         headerWriter = new System.IO.BinaryWriter(headerStream);
         byte* waveData = (byte*)m_WaveData;
         // The header is six uint fields, 24 bytes in all. The second field is the compressed
@@ -110,7 +109,7 @@ public class ADPCMEncoder : System.IDisposable {
     }
     protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
         // The native wave data is freed only when disposing is true.
-        if (disposing) {
+        if (disposing && m_WaveData != null) {
             ReleaseWaveData();
         }
     }
