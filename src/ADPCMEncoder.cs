@@ -21,9 +21,9 @@ public class ADPCMEncoder : System.IDisposable {
             chunk += 8 + ((System.BitConverter.ToInt32(wave, chunk + 4) + 1) & ~1);
         }
         int length = System.BitConverter.ToInt32(wave, chunk + 4);
-        int samples = Module1.@new(length);
-        System.Runtime.InteropServices.Marshal.Copy(wave, chunk + 8, (nint)Module1.Pointer(samples), length);
-        m_WaveData = (audWaveData*)Module1.Pointer(Module1.@new(sizeof(audWaveData)));
+        int samples = NativeHeap.@new(length);
+        System.Runtime.InteropServices.Marshal.Copy(wave, chunk + 8, (nint)NativeHeap.Pointer(samples), length);
+        m_WaveData = (audWaveData*)NativeHeap.Pointer(NativeHeap.@new(sizeof(audWaveData)));
         byte* waveData = (byte*)m_WaveData;
         *(int*)waveData = samples;
         *(int*)(waveData + 4) = length / 2;
@@ -36,7 +36,7 @@ public class ADPCMEncoder : System.IDisposable {
         m_Platform = platform;
     }
     public unsafe void Encode() {
-        short* samples = (short*)Module1.Pointer(*(int*)m_WaveData);
+        short* samples = (short*)NativeHeap.Pointer(*(int*)m_WaveData);
         int count = *((int*)m_WaveData + 1);
         byte[] output = new byte[(count + 1) / 2];
         int predictor = 0;
@@ -66,8 +66,8 @@ public class ADPCMEncoder : System.IDisposable {
     private unsafe void ReleaseWaveData() {
         // The first int of the wave data refers to a separate allocation, so it is freed before
         // the block that holds it.
-        Module1.delete(*(int*)m_WaveData);
-        Module1.delete((void*)m_WaveData);
+        NativeHeap.delete(*(int*)m_WaveData);
+        NativeHeap.delete((void*)m_WaveData);
         m_WaveData = null;
     }
     private unsafe void SerialiseADPCM(void* waveSampleDataOut, uint waveSampleDataOutLengthBytes) {

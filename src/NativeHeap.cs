@@ -1,7 +1,7 @@
 // The native heap. A pointer does not fit in an int, so an int stands for a block by its number.
 using System.Runtime.InteropServices;
 
-public static unsafe class Module1 {
+public static unsafe class NativeHeap {
     private static System.Collections.Generic.List<nint> m_Blocks = new();
     public static int @new(int size) {
         m_Blocks.Add(Marshal.AllocHGlobal(size));
