@@ -67,7 +67,7 @@ public class ADPCMEncoder : System.IDisposable {
         // The first int of the wave data refers to a separate allocation, so it is freed before
         // the block that holds it.
         NativeHeap.delete(*(int*)m_WaveData);
-        NativeHeap.delete((void*)m_WaveData);
+        NativeHeap.delete(m_WaveData);
         m_WaveData = null;
     }
     private unsafe void SerialiseADPCM(void* waveSampleDataOut, uint waveSampleDataOutLengthBytes) {
