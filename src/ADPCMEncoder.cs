@@ -55,7 +55,7 @@ public class ADPCMEncoder : System.IDisposable {
                 }
                 step >>= 1;
             }
-            predictor = System.Math.Clamp(code >= 8 ? predictor - change : predictor + change, -32768, 32767);
+            predictor = System.Math.Clamp(code >= 8 ? predictor - change : predictor + change, short.MinValue, short.MaxValue);
             stepIndex = System.Math.Clamp(stepIndex + m_IndexTable[code & 7], 0, 88);
             output[i / 2] |= (byte)(code << (i % 2 * 4));
         }
