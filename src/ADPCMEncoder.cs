@@ -107,7 +107,7 @@ public class ADPCMEncoder : System.IDisposable {
         headerWriter.Close();
         headerStream.Close();
     }
-    protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+    protected virtual unsafe void Dispose(bool disposing) {
         // The native wave data is freed only when disposing is true.
         if (disposing && m_WaveData != null) {
             ReleaseWaveData();
