@@ -56,7 +56,7 @@ public class ADPCMEncoder : System.IDisposable {
                 step >>= 1;
             }
             predictor = System.Math.Clamp(code >= 8 ? predictor - change : predictor + change, short.MinValue, short.MaxValue);
-            stepIndex = System.Math.Clamp(stepIndex + m_IndexTable[code & 7], 0, 88);
+            stepIndex = System.Math.Clamp(stepIndex + m_IndexTable[code & 7], 0, m_StepTable.Length - 1);
             output[i / 2] |= (byte)(code << (i % 2 * 4));
         }
         fixed (byte* data = output) {
